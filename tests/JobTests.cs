@@ -248,12 +248,12 @@ namespace RalmeTia.Tests
         {
             using (StandIn s = new StandIn())
             {
-                string output = RunConsole(s.Install, "DIR=" + s.Install);
+                string output = RunConsole(s.Root + "/install");
                 Assert.Contains(" : MercatorUpdater démarre en mode console.", output);
                 Assert.Contains(" : Configuration mono-dossier : STAND-IN USER", output);
                 Assert.EndsWith(" : Licence non enregistrée !", output.Trim());
                 File.Delete(s.Install + "Mercator.vallavan");
-                Assert.EndsWith(" : Fichier non trouvé : " + s.Install + "Mercator.vallavan !", RunConsole(s.Install, "DIR=" + s.Install).Trim());
+                Assert.EndsWith(" : Fichier non trouvé : " + s.Install + "Mercator.vallavan !", RunConsole(s.Root + "/install").Trim());
             }
         }
 
@@ -277,9 +277,9 @@ namespace RalmeTia.Tests
             }
         }
 
-        private static string RunConsole(string folder, string argument)
+        private static string RunConsole(string folder)
         {
-            Process p = Process.Start(new ProcessStartInfo("mono", "MercatorUpdater.exe \"" + argument + "\"") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true });
+            Process p = Process.Start(new ProcessStartInfo("mono", "MercatorUpdater.exe DIR=" + folder) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true });
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             return output;

@@ -21,7 +21,7 @@ namespace RalmeTia.Tests
 {
     internal class StandIn : IDisposable
     {
-        internal static readonly string Repo = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(StandIn).Assembly.Location), "../../../.."));
+        internal static readonly string Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
         internal static readonly string Served = Path.Combine(Environment.GetEnvironmentVariable("MERCATOR_STANDIN"), "server");
         internal readonly string Root = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
         internal readonly string Install;
@@ -34,10 +34,10 @@ namespace RalmeTia.Tests
 
         internal StandIn(params string[] layoutOptions)
         {
-            Process layout = Process.Start(new ProcessStartInfo("python3", "stubs/layout.py " + Root + " " + string.Join(" ", layoutOptions)) { WorkingDirectory = Repo, UseShellExecute = false, RedirectStandardOutput = true });
-            layout.StandardOutput.ReadToEnd();
+            Process layout = Process.Start(new ProcessStartInfo("python3", "stubs/layout.py " + Root + " " + string.Join(" ", layoutOptions)) { WorkingDirectory = Repo, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            string output = layout.StandardOutput.ReadToEnd() + layout.StandardError.ReadToEnd();
             layout.WaitForExit();
-            Assert.Equal(0, layout.ExitCode);
+            Assert.True(layout.ExitCode == 0, Repo + ": " + output);
             Install = Path.Combine(Root, "install") + "\\";
             // Static state of earlier tests goes: Globals as at start, no StopEvent handler of an old form.
             foreach (FieldInfo f in typeof(Globals).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
@@ -55,6 +55,7 @@ namespace RalmeTia.Tests
                 }
             };
             dialogs.Start();
+            Application.ThreadException += (sender, e) => Messages.Add(e.Exception.ToString());
         }
 
         // The wizard on the installation, shown as Program.RunMain shows it.

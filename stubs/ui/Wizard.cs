@@ -59,10 +59,11 @@ namespace DevComponents.DotNetBar
 
     public class Wizard : Control
     {
-        const int FooterHeight = 46, Margin8 = 8;
+        const int FooterHeight = 46;
         // Read by WizardForm_Load through reflection: keep these names, types and private instance fields.
         private ButtonX buttonBack, buttonNext, buttonFinish, buttonCancel;
         WizardPage selected;
+        SizeF scale = new SizeF(1f, 1f); // the form's auto-scaling, applied to the header, footer and margins
 
         public Wizard()
         {
@@ -174,25 +175,34 @@ namespace DevComponents.DotNetBar
 
         static bool State(eWizardButtonState? s, bool auto) => s == null || s == eWizardButtonState.Auto ? auto : s == eWizardButtonState.True;
 
+        int X(int v) => (int)Math.Round(v * scale.Width);
+        int Y(int v) => (int)Math.Round(v * scale.Height);
+
+        protected override void ScaleControl(SizeF factor, BoundsSpecified specified)
+        {
+            base.ScaleControl(factor, specified);
+            scale = new SizeF(scale.Width * factor.Width, scale.Height * factor.Height);
+        }
+
         Rectangle PageBounds(WizardPage p)
         {
             Size c = ClientSize;
             return p.InteriorPage
-                ? new Rectangle(7, HeaderHeight + 12, c.Width - 14, c.Height - FooterHeight - HeaderHeight - 24)
-                : new Rectangle(0, 0, c.Width, c.Height - FooterHeight);
+                ? new Rectangle(X(7), Y(HeaderHeight + 12), c.Width - X(14), c.Height - Y(FooterHeight + HeaderHeight + 24))
+                : new Rectangle(0, 0, c.Width, c.Height - Y(FooterHeight));
         }
 
         protected override void OnLayout(LayoutEventArgs levent)
         {
             base.OnLayout(levent);
             Size c = ClientSize;
-            int y = c.Height - FooterHeight + (FooterHeight - 23) / 2, x = c.Width - Margin8;
+            int x = c.Width - X(8);
             foreach (ButtonX b in new[] { buttonCancel, buttonFinish, buttonNext, buttonBack })
             {
-                b.Width = Math.Max(75, TextRenderer.MeasureText(b.Text, b.Font).Width + 12);
+                b.Width = Math.Max(X(75), TextRenderer.MeasureText(b.Text, b.Font).Width + 12);
                 x -= b.Width;
-                b.Location = new Point(x, y);
-                x -= b == buttonFinish ? 12 : b == buttonNext ? 2 : 6;
+                b.Location = new Point(x, c.Height - Y(FooterHeight) + (Y(FooterHeight) - b.Height) / 2);
+                x -= X(b == buttonFinish ? 12 : b == buttonNext ? 2 : 6);
             }
             foreach (WizardPage p in WizardPages) p.Bounds = PageBounds(p);
         }
@@ -201,33 +211,33 @@ namespace DevComponents.DotNetBar
         {
             base.OnPaint(e);
             Graphics g = e.Graphics;
-            int w = ClientSize.Width, fy = ClientSize.Height - FooterHeight;
+            int w = ClientSize.Width, fy = ClientSize.Height - Y(FooterHeight);
             Color line = HeaderStyle.BorderBottomColor.IsEmpty ? SystemColors.ControlDark : HeaderStyle.BorderBottomColor;
             if (FooterStyle.BackColor.A == 255)
-                using (var b = new SolidBrush(FooterStyle.BackColor)) g.FillRectangle(b, 0, fy, w, FooterHeight);
+                using (var b = new SolidBrush(FooterStyle.BackColor)) g.FillRectangle(b, 0, fy, w, Y(FooterHeight));
             using (var pen = new Pen(line)) g.DrawLine(pen, 0, fy, w, fy);
             if (selected == null || !selected.InteriorPage) return;
 
-            int h = HeaderHeight;
+            int h = Y(HeaderHeight);
             if (HeaderStyle.BackColor.A == 255)
                 using (var b = new SolidBrush(HeaderStyle.BackColor)) g.FillRectangle(b, 0, 0, w, h);
             if (HeaderStyle.BorderBottom != eStyleBorderType.None)
                 using (var pen = new Pen(line, Math.Max(1, HeaderStyle.BorderBottomWidth))) g.DrawLine(pen, 0, h - 1, w, h - 1);
             bool imageLeft = HeaderImageAlignment == eWizardTitleImageAlignment.Left;
-            int right = w - 12;
+            int right = w - X(12);
             if (HeaderImage != null)
             {
                 Size s = HeaderImageSize.IsEmpty ? HeaderImage.Size : HeaderImageSize;
-                int ix = imageLeft ? 12 : w - 12 - s.Width;
+                int ix = imageLeft ? X(12) : right - s.Width;
                 g.DrawImage(HeaderImage, ix, (h - s.Height) / 2, s.Width, s.Height);
-                if (!imageLeft) right = ix - 8;
+                if (!imageLeft) right = ix - X(8);
             }
             Font tf = HeaderCaptionFont ?? Font, df = HeaderDescriptionFont ?? Font;
-            int tx = imageLeft ? HeaderTitleIndent : 12, dx = imageLeft ? HeaderDescriptionIndent : 12, th = tf.Height + 4;
+            int tx = X(imageLeft ? HeaderTitleIndent : 12), dx = X(imageLeft ? HeaderDescriptionIndent : 12), th = tf.Height + 4, ty = Y(12);
             const TextFormatFlags flags = TextFormatFlags.NoPrefix | TextFormatFlags.EndEllipsis;
-            TextRenderer.DrawText(g, selected.PageTitle, tf, new Rectangle(tx, 12, right - tx, th), ForeColor, flags | TextFormatFlags.SingleLine);
+            TextRenderer.DrawText(g, selected.PageTitle, tf, new Rectangle(tx, ty, right - tx, th), ForeColor, flags | TextFormatFlags.SingleLine);
             if (HeaderDescriptionVisible)
-                TextRenderer.DrawText(g, selected.PageDescription, df, new Rectangle(dx, 12 + th + 4, right - dx, h - th - 24),
+                TextRenderer.DrawText(g, selected.PageDescription, df, new Rectangle(dx, ty + th + 4, right - dx, h - th - 2 * ty),
                     ForeColor, flags | TextFormatFlags.WordBreak);
         }
     }
