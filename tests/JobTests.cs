@@ -78,6 +78,50 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
+        public void W05_NewerUpdaterIsDownloadedAndSwappedInThenTheWizardEnds()
+        {
+            using (StandIn s = new StandIn())
+            {
+                string xml = Path.Combine(StandIn.Served, "mercator/updates/RalmeTia.xml");
+                string served = File.ReadAllText(xml);
+                File.WriteAllText(xml, "<RalmeTia><version>10.2.0</version></RalmeTia>");
+                Process updater = Process.Start(new ProcessStartInfo("mono", "MercatorUpdater.exe") { WorkingDirectory = s.Root + "/install", UseShellExecute = false });
+                try
+                {
+                    // As a user does, with the mouse on Next (page 01, 02, 10) and Enter on the boxes.
+                    string window = Xdotool("search --sync --onlyvisible --name \"Mercator Updater\"").Split('\n')[0];
+                    for (int i = 0; i < 3; i++)
+                    {
+                        System.Threading.Thread.Sleep(1500);
+                        Xdotool("mousemove --window " + window + " 400 419 click 1");
+                    }
+                    System.Threading.Thread.Sleep(4000);
+                    Xdotool("key Return");
+                    Assert.True(StandIn.Pump(() => File.Exists(s.Install + "MercatorUpdater.new")));
+                    System.Threading.Thread.Sleep(1000);
+                    Xdotool("key Return");
+                    Assert.True(updater.WaitForExit(30000));
+                }
+                finally
+                {
+                    File.WriteAllText(xml, served);
+                    if (!updater.HasExited)
+                        updater.Kill();
+                }
+                Assert.True(File.Exists(s.Install + "MercatorUpdater.exe"));
+                Assert.Single(Directory.GetFiles(s.Root + "/install", "MercatorUpdater.20??????????????"));
+            }
+        }
+
+        private static string Xdotool(string arguments)
+        {
+            Process p = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output.Trim();
+        }
+
+        [Fact]
         public void W06_LicenceCheckStopsAtTheStandInsRefusal()
         {
             using (StandIn s = new StandIn())

@@ -4,7 +4,7 @@
 # stops what it started by process id.
 set -eu
 cd "$(dirname "$0")/.."
-packages="mono-devel libmono-system-windows-forms4.0-cil libmono-sqlite4.0-cil ca-certificates-mono xvfb xauth"
+packages="mono-devel libmono-system-windows-forms4.0-cil libmono-sqlite4.0-cil ca-certificates-mono xvfb xauth xdotool"
 if ! dpkg -s $packages >/dev/null 2>&1; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y $packages

@@ -10,17 +10,17 @@ using DevComponents.DotNetBar.Rendering;
 
 namespace DevComponents.DotNetBar
 {
-    public enum eCornerType { Inherit, Square, Rounded, Diagonal }
-    public enum eStyleBorderType { None, Solid, Dash, Dot, DashDot, DashDotDot, Double, Etched }
+    public enum eCornerType { Inherit, Square, Rounded }
+    public enum eStyleBorderType { None, Solid }
     public enum eStyleTextAlignment { Near, Center, Far }
-    public enum eColorSchemePart { None, ItemText, WindowText, PanelText, BarBackground }
+    public enum eColorSchemePart { None, ItemText, WindowText }
     public enum eWizardStyle { Default, Office2007 }
     public enum eWizardTitleImageAlignment { Left, Right }
     public enum eWizardButtonState { Auto, True, False }
     public enum eWizardPageChangeSource { BackButton, NextButton, Code }
-    public enum eButtonColor { Flat, Office2007WithBackground, OrangeWithBackground, BlueWithBackground }
-    public enum eDotNetBarStyle { Office2000, OfficeXP, Office2003, VS2005, Office2007, StyleManagerControlled, Metro }
-    public enum eStyle { Office2007Blue, Office2007Silver, Office2007Black, Office2007VistaGlass, Office2010Silver, Windows7Blue, Metro }
+    public enum eButtonColor { Flat, Office2007WithBackground }
+    public enum eDotNetBarStyle { StyleManagerControlled, Office2007, Metro }
+    public enum eStyle { Office2007Blue, Office2007Silver, Office2007Black }
     public enum eProgressBarItemColor { Normal, Paused, Error }
 
     /// <summary>Style values set by designer code; they are only held.</summary>
@@ -81,19 +81,20 @@ namespace DevComponents.DotNetBar
     /// <summary>A Button that, once its ButtonItem is Flat, paints with the ButtonItem's flat colours and TextColor.</summary>
     public class ButtonX : Button
     {
-        bool hover;
         public ButtonItem ButtonItem { get; } = new ButtonItem();
         public eButtonColor ColorTable { get; set; }
         public bool ThemeAware { get; set; }
         public Color TextColor { get; set; }
 
-        protected override void OnMouseEnter(EventArgs e) { hover = true; Invalidate(); base.OnMouseEnter(e); }
-        protected override void OnMouseLeave(EventArgs e) { hover = false; Invalidate(); base.OnMouseLeave(e); }
+        protected override void OnMouseEnter(EventArgs e) { Invalidate(); base.OnMouseEnter(e); }
+        protected override void OnMouseLeave(EventArgs e) { Invalidate(); base.OnMouseLeave(e); }
 
         protected override void OnPaint(PaintEventArgs e)
         {
             ButtonItem bi = ButtonItem;
             if (!bi.Flat) { base.OnPaint(e); return; }
+            // asked at paint time: no MouseLeave comes when a modal box opens under the mouse
+            bool hover = ClientRectangle.Contains(PointToClient(MousePosition));
             Color back = Enabled ? Or(bi.FlatBackColor, BackColor) : Or(bi.FlatDisabledBackColor, SystemColors.Control);
             Color fore = !Enabled ? SystemColors.GrayText : hover ? Or(bi.FlatHoverForeColor, Or(TextColor, ForeColor)) : Or(TextColor, ForeColor);
             using (var b = new SolidBrush(back)) e.Graphics.FillRectangle(b, ClientRectangle);
