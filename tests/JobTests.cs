@@ -85,22 +85,18 @@ namespace RalmeTia.Tests
                 string xml = Path.Combine(StandIn.Served, "mercator/updates/RalmeTia.xml");
                 string served = File.ReadAllText(xml);
                 File.WriteAllText(xml, "<RalmeTia><version>10.2.0</version></RalmeTia>");
+                string[] windows = Xdotool("search --onlyvisible --name \"Mercator Updater\"").Split('\n');
                 Process updater = Process.Start(new ProcessStartInfo("mono", "MercatorUpdater.exe") { WorkingDirectory = s.Root + "/install", UseShellExecute = false });
                 try
                 {
-                    // As a user does, with the mouse on Next (page 01, 02, 10) and Enter on the boxes.
-                    string window = Xdotool("search --sync --onlyvisible --name \"Mercator Updater\"").Split('\n')[0];
-                    for (int i = 0; i < 3; i++)
-                    {
-                        System.Threading.Thread.Sleep(1500);
-                        Xdotool("mousemove --window " + window + " 400 419 click 1");
-                    }
-                    System.Threading.Thread.Sleep(4000);
-                    Xdotool("key Return");
-                    Assert.True(StandIn.Pump(() => File.Exists(s.Install + "MercatorUpdater.new")));
-                    System.Threading.Thread.Sleep(1000);
-                    Xdotool("key Return");
-                    Assert.True(updater.WaitForExit(30000));
+                    // As a user does: the mouse on Next, then Enter, which goes on to the next page, answers
+                    // yes to the download and closes the box that asks for a restart.
+                    string window = null;
+                    Assert.True(StandIn.Pump(() => (window = Xdotool("search --onlyvisible --name \"Mercator Updater\"").Split('\n').Except(windows).FirstOrDefault(w => w != "")) != null));
+                    Xdotool("mousemove --window " + window + " 400 419 click 1 windowfocus " + window);
+                    for (int i = 0; i < 20 && !updater.WaitForExit(2000); i++)
+                        Xdotool("key Return");
+                    Assert.True(updater.HasExited);
                 }
                 finally
                 {

@@ -117,6 +117,7 @@ namespace RalmeTia.Tests
             dialogs.Dispose();
             if (Form != null && !Form.IsDisposed)
                 Form.Dispose();
+            Pump(() => false, 0.2);
             SynchronizationContext.SetSynchronizationContext(previousContext);
             try { Directory.Delete(Root, true); }
             catch { }
