@@ -4,8 +4,8 @@
  * strings as UTF-8 char* and a StringBuilder as a char buffer of `size`. As on Windows: section
  * and key names are matched case-insensitively, blanks around names and values are dropped (and
  * one pair of matching quotes around a value), a missing value gives the default, the value is cut
- * to size-1 characters plus NUL, a write creates the file, the section and the key (a NULL value
- * deletes the key, a NULL key the section), and backslashes in the path stand for slashes.
+ * to size-1 characters plus NUL, a write creates the file, the section and the key, and
+ * backslashes in the path stand for slashes.
  * Built by src/MercatorUpdater.csproj into libkernel32.so; found by Mono through <dllmap>.
  */
 #include <ctype.h>
@@ -118,9 +118,9 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     Buf b;
     FILE *f;
     const char *p, *end, *nl = "\r\n";
-    const char *sec_start = NULL, *sec_end = NULL, *key_ls = NULL, *key_le = NULL, *last = NULL;
+    const char *sec_start = NULL, *key_ls = NULL, *key_le = NULL, *last = NULL;
     int in = 0;
-    if (!section) { free(path); return 0; }
+    if (!section || !key || !val) { free(path); return 0; }
     read_file(path, &b);
     if (!b.data) { b.data = calloc(1, 1); }
     p = memchr(b.data, '\n', b.len);
@@ -132,15 +132,11 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
             if (in) break;                    /* end of the (first) matching section */
             if ((in = same(ks, ke, section))) { sec_start = p; last = next; }
         } else if (in) {
-            if (kind == 2 && key && !key_ls && same(ks, ke, key)) { key_ls = p; key_le = next; }
+            if (kind == 2 && !key_ls && same(ks, ke, key)) { key_ls = p; key_le = next; }
             s = p; e = le; trim(&s, &e);
             if (s < e) last = next;           /* after the section's last non-blank line */
         }
         p = next;
-    }
-    if (in) sec_end = p;
-    if (sec_start ? (key && !key_ls && !val) : !(key && val)) {   /* nothing to delete */
-        free(b.data); free(path); return 1;
     }
     f = fopen(path, "wb");
     if (!f) { free(b.data); free(path); return 0; }
@@ -148,17 +144,12 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
         fwrite(b.data, 1, b.len, f);
         if (b.len && b.data[b.len - 1] != '\n') fputs(nl, f);
         fprintf(f, "[%s]%s%s=%s%s", section, nl, key, val, nl);
-    } else if (!key) {                        /* delete the section */
-        fwrite(b.data, 1, sec_start - b.data, f);
-        fwrite(sec_end, 1, b.data + b.len - sec_end, f);
-    } else if (key_ls) {                      /* replace or delete the key's line */
+    } else if (key_ls) {                      /* replace the key's line */
+        const char *ks = key_ls, *ke, *s, *e;
         fwrite(b.data, 1, key_ls - b.data, f);
-        if (val) {
-            const char *ks = key_ls, *ke, *s, *e;
-            parse_line(key_ls, line_end(key_ls, b.data + b.len), &ks, &ke, &s, &e);
-            fwrite(ks, 1, ke - ks, f);
-            fprintf(f, "=%s%s", val, nl);
-        }
+        parse_line(key_ls, line_end(key_ls, b.data + b.len), &ks, &ke, &s, &e);
+        fwrite(ks, 1, ke - ks, f);
+        fprintf(f, "=%s%s", val, nl);
         fwrite(key_le, 1, b.data + b.len - key_le, f);
     } else {                                  /* new key after the section's last line */
         fwrite(b.data, 1, last - b.data, f);
