@@ -130,8 +130,6 @@ namespace DevComponents.DotNetBar
 
     public class StyleManager : Component
     {
-        public StyleManager() { }
-        public StyleManager(IContainer container) { container?.Add(this); }
         public eStyle ManagerStyle { get; set; } = eStyle.Office2007Blue;
     }
 
