@@ -23,15 +23,15 @@ python3 stubs/layout.py "$dest" "${args[@]}" || exit 1
 trap cleanup EXIT
 bash stubs/vendor/setup.sh "$dest/server" "$pidfile" || exit 1
 cd "$dest/install" || exit 1
+if [ -z "$DISPLAY" ]; then
+    Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 &
+    xvfb_pid=$!
+    export DISPLAY=:99
+    sleep 1
+    echo "No DISPLAY set: started Xvfb on :99 (pid $xvfb_pid)."
+fi
 if [ $mode = console ]; then
     MONO_IOMAP=all mono MercatorUpdater.exe "DIR=$dest/install"
 else
-    if [ -z "$DISPLAY" ]; then
-        Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 &
-        xvfb_pid=$!
-        export DISPLAY=:99
-        sleep 1
-        echo "No DISPLAY set: started Xvfb on :99 (pid $xvfb_pid)."
-    fi
     MONO_IOMAP=all mono MercatorUpdater.exe
 fi
