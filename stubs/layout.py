@@ -30,11 +30,11 @@ IDENTIF = ("<NewDataSet><Table><idt_nom>Stand-in company</idt_nom><idt_ad1>1 Exa
            "</Table></NewDataSet>")
 
 
-def build(out_dir, version, name, source):
+def build(out_dir, version, name, source, product="Mercator stand-in"):
     attrs = os.path.join(out_dir, "version.cs")
     with open(attrs, "w") as f:
         f.write('using System.Reflection;\n[assembly: AssemblyVersion("%s")]\n[assembly: AssemblyFileVersion("%s")]\n'
-                '[assembly: AssemblyProduct("Mercator stand-in")]\n' % (version, version))
+                '[assembly: AssemblyProduct("%s")]\n' % (version, version, product))
     target = "exe" if name.endswith(".exe") else "library"
     out = os.path.join(out_dir, name)
     subprocess.run(["mcs", "-nologo", "-target:" + target, "-out:" + out, attrs, os.path.join(SRC, source)], check=True)
@@ -81,25 +81,28 @@ def main():
     os.makedirs(updates)
 
     with tempfile.TemporaryDirectory() as tmp:
-        old, new = os.path.join(tmp, "installed"), os.path.join(tmp, "newer")
-        os.makedirs(old)
-        os.makedirs(new)
+        old, new, new32 = os.path.join(tmp, "installed"), os.path.join(tmp, "newer"), os.path.join(tmp, "newer32")
+        for folder in (old, new, new32):
+            os.makedirs(folder)
         for name, source in [("Mercator.dll", "MercatorDll.cs")] + [c[:2] for c in COMPONENTS]:
             if name != "MercatorOptional.dll":
                 shutil.copy(build(old, INSTALLED, name, source), install)
             build(new, NEWER, name, source)
+        # The 32-bit build of the core: _Divers.isLimitedTo32Bits reads "32 bits" in its product name.
+        build(new32, NEWER, "Mercator.exe", "Mercator.cs", "Mercator stand-in 32 bits")
         rows = []
         for name, _, version, zip_name, optional in COMPONENTS:
             rows.append("<VallavanVersions><name>%s</name><version>%s</version><zip>%s</zip><optional>%s</optional>"
                         "</VallavanVersions>" % (name, version, zip_name, str(optional).lower()))
-            with zipfile.ZipFile(os.path.join(updates, zip_name + "_v48.zip"), "w", zipfile.ZIP_DEFLATED) as z:
-                if name == "Mercator.exe":
-                    z.write(os.path.join(new, "Mercator.exe"), "Mercator.exe")
-                    z.write(os.path.join(new, "Mercator.dll"), "Mercator.dll")
-                    z.writestr("sni.dll", b"stand-in placeholder\n")
-                    z.writestr("Mercator.deps.json", '{"runtimeTarget": {"name": ".NETCoreApp,Version=v8.0"}}\n')
-                else:
-                    z.write(os.path.join(new, name), name)
+            for exe_dir, suffix in [(new, ""), (new32, "_32")] if name == "Mercator.exe" else [(new, "")]:
+                with zipfile.ZipFile(os.path.join(updates, zip_name + suffix + "_v48.zip"), "w", zipfile.ZIP_DEFLATED) as z:
+                    if name == "Mercator.exe":
+                        z.write(os.path.join(exe_dir, "Mercator.exe"), "Mercator.exe")
+                        z.write(os.path.join(new, "Mercator.dll"), "Mercator.dll")
+                        z.writestr("sni.dll", b"stand-in placeholder\n")
+                        z.writestr("Mercator.deps.json", '{"runtimeTarget": {"name": ".NETCoreApp,Version=v8.0"}}\n')
+                    else:
+                        z.write(os.path.join(new, name), name)
 
     with open(os.path.join(server, "MercatorCoreVersions.ashx"), "w") as f:
         f.write('<?xml version="1.0" standalone="yes"?>\n<NewDataSet>\n%s\n</NewDataSet>\n' % "\n".join(rows))

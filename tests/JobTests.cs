@@ -169,11 +169,11 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W09_UnpackingSwapsTheNewFilesIn()
+        public void W09_UnpackingSwapsTheNewFilesInWithThe32BitCoreWhenChosen()
         {
             using (StandIn s = new StandIn())
             {
-                s.BehindLicence();
+                s.BehindLicence(true);
                 File.WriteAllText(s.Install + "Mercator.previous", "stale");
                 s.Click("buttonNext");
                 Assert.True(StandIn.Pump(() => s.Wizard.SelectedPage.Name == "wizardPage30"));
@@ -184,7 +184,13 @@ namespace RalmeTia.Tests
                 Assert.True(File.Exists(s.Install + "Mercator.runtimeconfig.json") && File.Exists(s.Install + "sni.dll"));
                 Assert.False(File.Exists(s.Install + "Mercator.previous") || Directory.Exists(s.Install + "MercatorUpdater"));
                 Assert.Single(Directory.GetFiles(s.Root + "/install", "Mercator.previous?*"));
+                Assert.True(_Divers.isLimitedTo32Bits(s.Install + "Mercator.exe"));
+                s.Click("buttonNext");
+                s.Click("buttonNext");
+                Assert.Equal("wizardPage99", s.Wizard.SelectedPage.Name);
                 Assert.Empty(s.Messages);
+                s.Form.Dispose();
+                Assert.True(s.Open().checkBox32bits.Checked);
             }
         }
 

@@ -6,6 +6,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -133,6 +134,60 @@ namespace RalmeTia.Tests
                     "Newtonsoft.Json.dll|0000001006_v48|1.0.0.48", "MercatorTunnel.dll|Nuget_tunnel|10.0.0.49" },
                     Array.ConvertAll(Globals.dtVallavanVersions.Select(), r => r["name"] + "|" + r["zip"] + "|" + r["version"]));
                 Assert.False(form.readVallavanVersion("<nothing/>", out nothingToDownload));
+            }
+        }
+
+        [Fact]
+        public void ExternalAccountingRowsAreAddedWhenOlderAndUnpackedWherePageThirtyPutsThem()
+        {
+            using (StandIn s = new StandIn())
+            {
+                WizardForm form = Quiet(s);
+                string data = DataDir(s);
+                string connectorDir = s.Install + "connector\\";
+                Directory.CreateDirectory(connectorDir);
+                Exec(data, "update VOUCHER set options=@v0", "LINK");
+                Exec(data, "update OPTIONS set valeur=@v0 where type=@v1", "BOB", "X_COMPTA");
+                // The installed connector is of file version 1.0.0.0 (this assembly), its app of version 001.001.
+                File.Copy(typeof(RuleTests).Assembly.Location, connectorDir + "MercatorLegacyAccConnector.exe");
+                File.WriteAllText(connectorDir + "MercatorBob.app", "[app]\r\nversion = 1.0\r\nversion = 001.001\r\n");
+                string clsid = @"CLSID\{455D17A6-3DEA-407F-A930-FB9E8B06D690}\LocalServer32";
+                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(clsid))
+                    key.SetValue("", connectorDir + "MercatorLegacyAccConnector.exe");
+                try
+                {
+                    Assert.True(form.update_globals(data));
+                    string xml = "<?xml version=\"1.0\"?><NewDataSet><VallavanVersions><name>RalmeTia.exe</name><version>10.1.0.0</version>"
+                        + "<zip>0000002367</zip><optional>false</optional></VallavanVersions></NewDataSet>";
+                    // What page 10 reads from LatestVersions.aspx after the licence, then the rows page 20 lists.
+                    Func<string, string, string[]> rows = (connector, app) =>
+                    {
+                        foreach (string[] field in new[] { new[] { "connectorVersion", connector }, new[] { "appVersion", app }, new[] { "appPage", "0000000220" } })
+                            typeof(WizardForm).GetField(field[0], System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, field[1]);
+                        bool nothingToDownload;
+                        Assert.True(form.readVallavanVersion(xml, out nothingToDownload));
+                        return Array.ConvertAll(Globals.dtVallavanVersions.Select(), r => r["name"] + "|" + r["zip"] + "|" + r["version0"]);
+                    };
+                    Assert.Equal(new[] { "RalmeTia.exe|0000002367_v48|" }, rows("1.0.0.0", "001.000"));
+                    Assert.Equal(new[] { "RalmeTia.exe|0000002367_v48|", "MercatorLegacyAccConnector.exe|0000002234|1.0.0.0", "MercatorBob.app|0000000220|001.001" },
+                        rows("2.0.0.0", "001.002"));
+                    // The downloaded zips, and where page 30 unpacks each.
+                    string[][] zips = { new[] { "Register32.cmd", "RalmeTia.exe" }, new[] { "Register.cmd", "MercatorLegacyAccConnector.exe" }, new[] { "MercatorDb.dll", "MercatorBob.app" } };
+                    for (int i = 0; i < zips.Length; i++)
+                        using (ZipArchive zip = new ZipArchive(File.Create(Globals.dtVallavanVersions.Rows[i]["file"].ToString()), ZipArchiveMode.Create))
+                            foreach (string name in zips[i])
+                                using (StreamWriter writer = new StreamWriter(zip.CreateEntry(name).Open()))
+                                    writer.Write("new " + name);
+                    form.wizardPage30_NextButtonClick(null, new System.ComponentModel.CancelEventArgs());
+                    foreach (string file in new[] { s.Install + "Register32.cmd", s.Install + "RalmeTia.exe", connectorDir + "Register.cmd",
+                        connectorDir + "MercatorLegacyAccConnector.exe", connectorDir + "MercatorDb.dll", connectorDir + "MercatorBob.app" })
+                        Assert.Equal("new " + Path.GetFileName(file.Replace('\\', '/')), File.ReadAllText(file));
+                    Assert.Empty(Globals.dtVallavanVersions.Select("unzipped=0 or unzipaborted=1"));
+                }
+                finally
+                {
+                    Registry.ClassesRoot.DeleteSubKeyTree(clsid, false);
+                }
             }
         }
 

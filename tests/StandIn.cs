@@ -90,10 +90,12 @@ namespace RalmeTia.Tests
             Assert.Equal(page, Wizard.SelectedPage.Name);
         }
 
-        // Page 10 with the answer a registered licence gets, where page 10 receives it.
-        internal void BehindLicence()
+        // Page 10 with the answer a registered licence gets, where page 10 receives it; the 32-bit
+        // option of page 01 ticked or not.
+        internal void BehindLicence(bool only32Bits = false)
         {
             Open();
+            Form.checkBox32bits.Checked = only32Bits;
             NextTo("wizardPage10");
             Assert.True((bool)Call(Form, "serviceMercator_TestLicenceCompleted", "ID=42"));
             Assert.True(Pump(() => Wizard.SelectedPage.Name != "wizardPage10"));
