@@ -104,6 +104,7 @@ namespace RalmeTia
         // Behind the licence: pages 10 to 30, 98 and the log of the update.
         internal bool update()
         {
+            wizardForm.readLatestVersions();
             string data = Api.XgetUrl("https://www.vendor.example/MercatorCoreVersions.ashx");
             bool nothingToDownload;
             if (!data.StartsWith("<?xml") || !wizardForm.readVallavanVersion(data, out nothingToDownload))

@@ -1677,6 +1677,16 @@ namespace RalmeTia
             }
             if (!serviceMercator_TestLicenceCompleted(response2))
                 return;
+            readLatestVersions();
+            loadingCircle10.Visible = true;
+            loadingCircle10.Active = true;
+            wizardPage10.NextButtonEnabled = eWizardButtonState.False;
+            wizardPage10.BackButtonEnabled = eWizardButtonState.False;
+        }
+
+        // lire les dernières versions du connecteur et de l'app de la compta externe
+        internal void readLatestVersions()
+        {
             appPage = null;
             appVersion = null;
             if (Globals.xCompta != ExtComptaEnum._none)
@@ -1693,10 +1703,6 @@ namespace RalmeTia
                     connectorVersion = Api.StrExtract(data2, "<versionConnector>", "</versionConnector>");
                 }
             }
-            loadingCircle10.Visible = true;
-            loadingCircle10.Active = true;
-            wizardPage10.NextButtonEnabled = eWizardButtonState.False;
-            wizardPage10.BackButtonEnabled = eWizardButtonState.False;
         }
 
         private void webClientExe_DownloadDataCompleted(object sender, HttpClient.DownloadDataCompletedEventArgs e)

@@ -138,7 +138,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void ExternalAccountingRowsAreAddedWhenOlderAndUnpackedWherePageThirtyPutsThem()
+        public void ExternalAccountingRowsAreAddedWhenOlderAndConsoleModeUnpacksThemInTheConnectorFolder()
         {
             using (StandIn s = new StandIn())
             {
@@ -154,6 +154,7 @@ namespace RalmeTia.Tests
                 string clsid = @"CLSID\{455D17A6-3DEA-407F-A930-FB9E8B06D690}\LocalServer32";
                 using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(clsid))
                     key.SetValue("", connectorDir + "MercatorLegacyAccConnector.exe");
+                string[] served = Array.ConvertAll(new[] { "LatestVersions_Bob.xml", "mercator/std/info_aruba/0000002234.zip", "mercator/updates/0000000220.zip" }, f => Path.Combine(StandIn.Served, f));
                 try
                 {
                     Assert.True(form.update_globals(data));
@@ -171,22 +172,27 @@ namespace RalmeTia.Tests
                     Assert.Equal(new[] { "RalmeTia.exe|0000002367_v48|" }, rows("1.0.0.0", "001.000"));
                     Assert.Equal(new[] { "RalmeTia.exe|0000002367_v48|", "MercatorLegacyAccConnector.exe|0000002234|1.0.0.0", "MercatorBob.app|0000000220|001.001" },
                         rows("2.0.0.0", "001.002"));
-                    // The downloaded zips, and where page 30 unpacks each.
-                    string[][] zips = { new[] { "Register32.cmd", "RalmeTia.exe" }, new[] { "Register.cmd", "MercatorLegacyAccConnector.exe" }, new[] { "MercatorDb.dll", "MercatorBob.app" } };
+                    // Console mode reads them from LatestVersions.aspx as page 10 does, downloads both zips and page 30 unpacks them.
+                    File.WriteAllText(served[0], "<version>001.002</version><page>0000000220</page><versionConnector>2.0.0.0</versionConnector>");
+                    Directory.CreateDirectory(Path.GetDirectoryName(served[1]));
+                    string[][] zips = { new[] { "Register.cmd", "MercatorLegacyAccConnector.exe" }, new[] { "MercatorDb.dll", "MercatorBob.app" } };
                     for (int i = 0; i < zips.Length; i++)
-                        using (ZipArchive zip = new ZipArchive(File.Create(Globals.dtVallavanVersions.Rows[i]["file"].ToString()), ZipArchiveMode.Create))
+                        using (ZipArchive zip = new ZipArchive(File.Create(served[i + 1]), ZipArchiveMode.Create))
                             foreach (string name in zips[i])
                                 using (StreamWriter writer = new StreamWriter(zip.CreateEntry(name).Open()))
                                     writer.Write("new " + name);
-                    form.wizardPage30_NextButtonClick(null, new System.ComponentModel.CancelEventArgs());
-                    foreach (string file in new[] { s.Install + "Register32.cmd", s.Install + "RalmeTia.exe", connectorDir + "Register.cmd",
-                        connectorDir + "MercatorLegacyAccConnector.exe", connectorDir + "MercatorDb.dll", connectorDir + "MercatorBob.app" })
-                        Assert.Equal("new " + Path.GetFileName(file.Replace('\\', '/')), File.ReadAllText(file));
-                    Assert.Empty(Globals.dtVallavanVersions.Select("unzipped=0 or unzipaborted=1"));
+                    Console console = new Console(new[] { "DIR=" + s.Install }, s.Install, null);
+                    StandIn.Get<WizardForm>(console, "wizardForm").wizardPage01_BeforePageDisplayed(null, null);
+                    StandIn.Get<WizardForm>(console, "wizardForm").wizardPage01_NextButtonClick(null, new System.ComponentModel.CancelEventArgs());
+                    Assert.True(console.update());
+                    console.finalise();
+                    foreach (string file in new[] { "Register.cmd", "MercatorLegacyAccConnector.exe", "MercatorDb.dll", "MercatorBob.app" })
+                        Assert.Equal("new " + file, File.ReadAllText(connectorDir + file));
                 }
                 finally
                 {
                     Registry.ClassesRoot.DeleteSubKeyTree(clsid, false);
+                    Array.ForEach(served, File.Delete);
                 }
             }
         }
