@@ -87,18 +87,7 @@ namespace RalmeTia
                 _Divers.Stop("TestLicence : " + RestApiClient.xCallWebServiceLastError);
                 return false;
             }
-            if (response == "NOT FOUND")
-            {
-                _Divers.Stop(_Divers.Iif_langue("Licence non enregistrée !"));
-                return false;
-            }
-            if (!response.StartsWith("ID=") || response.Length <= 4)
-            {
-                _Divers.Stop(response);
-                return false;
-            }
-            Globals.IdLicence = response.Substring(3).Replace("<SUPPORT>", "");
-            return true;
+            return wizardForm.readTestLicence(response);
         }
 
         // Behind the licence: pages 10 to 30, 98 and the log of the update.

@@ -1738,6 +1738,25 @@ namespace RalmeTia
 
         private bool serviceMercator_TestLicenceCompleted(string restApiResponse)
         {
+            bool res = readTestLicence(restApiResponse);
+            if (!res)
+            {
+                resetButtons10();
+                return false;
+            }
+            // chercher la version Vallavan
+            HttpClient wc = new HttpClient();
+            wc.Timeout = new TimeSpan(0, 0, 30);
+            wc.DownloadDataCompleted += new HttpClient.DownloadDataCompletedEventHandler(webClient10_DownloadDataCompleted);
+            if (checkBoxIntranet.Checked)
+                wc.DownloadDataAsync("https://192.168.2.110:8080/MercatorCoreVersions.ashx");
+            else
+                wc.DownloadDataAsync("https://www.vendor.example/MercatorCoreVersions.ashx");
+            return true;
+        }
+
+        internal bool readTestLicence(string restApiResponse)
+        {
             bool res = false;
             if (restApiResponse.Length < 2)
             {
@@ -1774,20 +1793,7 @@ namespace RalmeTia
                     SqlCommand1.CommandText = "delete from PARAMS where type='ID_TICKETG'";
                 Api.SqlExec(Globals.RepData, SqlCommand1);
             }
-            if (!res)
-            {
-                resetButtons10();
-                return false;
-            }
-            // chercher la version Vallavan
-            HttpClient wc = new HttpClient();
-            wc.Timeout = new TimeSpan(0, 0, 30);
-            wc.DownloadDataCompleted += new HttpClient.DownloadDataCompletedEventHandler(webClient10_DownloadDataCompleted);
-            if (checkBoxIntranet.Checked)
-                wc.DownloadDataAsync("https://192.168.2.110:8080/MercatorCoreVersions.ashx");
-            else
-                wc.DownloadDataAsync("https://www.vendor.example/MercatorCoreVersions.ashx");
-            return true;
+            return res;
         }
 
         private void webClient10_DownloadDataCompleted(object sender, HttpClient.DownloadDataCompletedEventArgs e)

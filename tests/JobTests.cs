@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevComponents.DotNetBar.Controls;
+using MercatorApi;
 using Microsoft.Win32;
 using Xunit;
 
@@ -294,10 +295,12 @@ namespace RalmeTia.Tests
         {
             using (StandIn s = new StandIn())
             {
+                RuleTests.Exec(RuleTests.DataDir(s), "insert into PARAMS (type,valeur) values ('ID_TICKETG',@v0)", "77");
                 string output = RunConsole(s.Root + "/install");
                 Assert.Contains(" : MercatorUpdater démarre en mode console.", output);
                 Assert.Contains(" : Configuration mono-dossier : STAND-IN USER", output);
                 Assert.EndsWith(" : Licence non enregistrée !", output.Trim());
+                Assert.Equal(0, Api.Zselect(RuleTests.DataDir(s), "select valeur from PARAMS where type='ID_TICKETG'").Tables[0].Rows.Count);
                 File.Delete(s.Install + "Mercator.vallavan");
                 Assert.EndsWith(" : Fichier non trouvé : " + s.Install + "Mercator.vallavan !", RunConsole(s.Root + "/install").Trim());
             }

@@ -29,9 +29,9 @@ namespace RalmeTia.Tests
             return s.Form;
         }
 
-        private static string DataDir(StandIn s) => Api.AddBS(new IniFile(s.Install + "Mercator.vallavan").IniReadValue("Mercator", "rep_data").Trim());
+        internal static string DataDir(StandIn s) => Api.AddBS(new IniFile(s.Install + "Mercator.vallavan").IniReadValue("Mercator", "rep_data").Trim());
 
-        private static void Exec(string dir, string sql, params string[] values)
+        internal static void Exec(string dir, string sql, params string[] values)
         {
             using (SqlCommand command = new SqlCommand(sql))
             {
