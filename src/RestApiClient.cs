@@ -39,10 +39,10 @@ namespace RalmeTia
             client.DefaultRequestHeaders.Add("Key", key);
             client.DefaultRequestHeaders.Add("ClientVersion", "100");
 
+            HttpResponseMessage response = null;
             try
             {
                 var requestContent = new StringContent(MercatorApi.Api.JsonConvertSerializeObject(requestDescriptor), System.Text.Encoding.UTF8, "application/json");
-                HttpResponseMessage response;
 
                 // In console mode the post blocks the calling thread instead of being awaited;
                 // reading the body below is still awaited.
@@ -110,6 +110,12 @@ namespace RalmeTia
                 // the exception message is kept.
                 lastError = error.Message;
                 return default(T);
+            }
+            finally
+            {
+                if (response != null)
+                    response.Dispose();
+                client.Dispose();
             }
         }
 

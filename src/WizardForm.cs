@@ -2210,8 +2210,14 @@ namespace RalmeTia
                 col.BeforeCellPaint += progressBarXColumn30_BeforeCellPaint;
             }
             grid30.Columns.Add(col);
-            RalmeTia._BaseClasses.TimerOneShot timer = new RalmeTia._BaseClasses.TimerOneShot(timer20_Tick);
+            RalmeTia._BaseClasses.TimerOneShot timer = new RalmeTia._BaseClasses.TimerOneShot(timer30_Tick);
             done20 = false;
+        }
+
+        private void timer30_Tick(object sender, EventArgs e)
+        {
+            grid30.CurrentCell = null;
+            grid30.ClearSelection();
         }
 
         internal void wizardPage30_NextButtonClick(object sender, CancelEventArgs e)
@@ -2952,7 +2958,7 @@ namespace RalmeTia
             label991.Text = _Divers.Iif_langue("La mise à jour est terminée !");
             wizardPage99.CancelButtonEnabled = eWizardButtonState.False;
             page99Reached = true;
-            if (!File.Exists(Globals.MainDir + "Mercator.exe.config"))
+            if (File.Exists(Globals.MainDir + "Mercator.exe.config"))
                 File.Delete(Globals.MainDir + "Mercator.exe.config");
         }
 

@@ -806,6 +806,7 @@ namespace RalmeTia {
             else if (icon == MessageBoxIcon.Information) _icn = SystemIcons.Information;
             else if (icon == MessageBoxIcon.Question) _icn = SystemIcons.Question;
             else if (icon == MessageBoxIcon.Warning) _icn = SystemIcons.Warning;
+            if (_icn == null) return null;
             //
             Bitmap _ico_bmp = new Bitmap(_icn.Width, _icn.Height);
             // Runs before drawing, while the bitmap is still empty, so only the background is
