@@ -22,7 +22,7 @@ namespace RalmeTia
         [STAThread]
         private static void Main(string[] args)
         {
-            ResolveEventHandler resolveEventHandler;
+            ResolveEventHandler resolveEventHandler = null;
             if (args.Length == 0)
             {
                 Application.EnableVisualStyles();
@@ -63,7 +63,7 @@ namespace RalmeTia
                     registryKey?.Close();
                     // The dialog opens in the folder stored in the registry when that value exists
                     // and is not blank, and at a fixed shell location otherwise.
-                    openFileDialog.InitialDirectory = obj == null || !(obj.ToString().Trim() != "") ? "::{20D04FE0-3AEA-1069-A2D8-08002B30309D}" : obj.ToString().Trim();
+                    openFileDialog.InitialDirectory = obj == null || obj.ToString().Trim() == "" ? "::{20D04FE0-3AEA-1069-A2D8-08002B30309D}" : obj.ToString().Trim();
                     openFileDialog.Title = "Mercator.exe ?";
                     if (openFileDialog.ShowDialog() == DialogResult.OK)
                     {
@@ -76,7 +76,6 @@ namespace RalmeTia
                     break;
                 }
             }
-            resolveEventHandler = null;
             if (args.Length == 0)
                 Program.RunMain(resolveEventHandler);
             else
@@ -96,7 +95,7 @@ namespace RalmeTia
                 return;
             // For example "C:\App\Mercator.exe" gives mainDir "C:\App\".
             Program.mainDir = Program.JustPath(Program.mercatorExePath) + "\\";
-            Application.Run((Form)new WizardForm(Program.mainDir, resolveEventHandler));
+            Application.Run(new WizardForm(Program.mainDir, resolveEventHandler));
         }
 
         private static bool AnswerYesNo(string Message, string style, string langue)
@@ -131,7 +130,7 @@ namespace RalmeTia
             {
                 guid = Guid.NewGuid();
             }
-            while (!(guid != Guid.Empty));
+            while (guid == Guid.Empty);
             return guid.ToString();
         }
 

@@ -26,11 +26,10 @@ namespace RalmeTia
             if (!this.wizardForm.InvokeRequired)
                 this.wizardForm.Label981.Text = message;
             else
-                this.wizardForm.BeginInvoke(new System.Windows.Forms.MethodInvoker((() =>
+                this.wizardForm.BeginInvoke(new MethodInvoker(() =>
                 {
                     this.wizardForm.Label981.Text = message;
-                    return;
-                })));
+                }));
         }
 
         public void WaitClear()
@@ -38,36 +37,33 @@ namespace RalmeTia
             if (!this.wizardForm.InvokeRequired)
                 this.wizardForm.Label981.Text = "";
             else
-                this.wizardForm.BeginInvoke(new System.Windows.Forms.MethodInvoker((() =>
+                this.wizardForm.BeginInvoke(new MethodInvoker(() =>
                 {
                     this.wizardForm.Label981.Text = "";
-                    return;
-                })));
+                }));
         }
 
         public void ProgressCreate(int i)
         {
             if (!this.wizardForm.InvokeRequired)
             {
-                UpdaterCaller updaterCaller = this;
                 ProgressBar progressBar = new ProgressBar();
                 progressBar.Value = 0;
                 // The bar counts from 0 up to the given total and is docked at the top of the
                 // page.
                 progressBar.Maximum = i;
                 progressBar.Dock = DockStyle.Top;
-                updaterCaller.progressBar = progressBar;
-                this.wizardForm.wizardPage98.Controls.Add((Control)this.progressBar);
+                this.progressBar = progressBar;
+                this.wizardForm.wizardPage98.Controls.Add(this.progressBar);
                 this.progressBar.BringToFront();
             }
             else
-                this.wizardForm.BeginInvoke(new System.Windows.Forms.MethodInvoker((() =>
+                this.wizardForm.BeginInvoke(new MethodInvoker(() =>
                 {
                     // The queued call re-enters this method on the UI thread, where InvokeRequired
                     // is false and the bar is built.
                     this.ProgressCreate(i);
-                    return;
-                })));
+                }));
         }
 
         public void ProgressIncrement(int i)
@@ -81,11 +77,10 @@ namespace RalmeTia
                 this.progressBar.Value += i;
             }
             else
-                this.wizardForm.BeginInvoke(new System.Windows.Forms.MethodInvoker((() =>
+                this.wizardForm.BeginInvoke(new MethodInvoker(() =>
                 {
                     this.ProgressIncrement(i);
-                    return;
-                })));
+                }));
         }
 
         public void ProgressDestroy()
@@ -94,15 +89,14 @@ namespace RalmeTia
             {
                 if (this.progressBar == null)
                     return;
-                this.wizardForm.wizardPage98.Controls.Remove((Control)this.progressBar);
+                this.wizardForm.wizardPage98.Controls.Remove(this.progressBar);
                 this.progressBar.Dispose();
             }
             else
-                this.wizardForm.BeginInvoke(new System.Windows.Forms.MethodInvoker((() =>
+                this.wizardForm.BeginInvoke(new MethodInvoker(() =>
                 {
                     this.ProgressDestroy();
-                    return;
-                })));
+                }));
         }
     }
 }
