@@ -70,10 +70,10 @@ namespace RalmeTia
                         T ret = MercatorApi.Api.JsonConvertDeserializeObject<T>(json);
                         // Looks up a property named Error on the result by reflection; a non-blank
                         // string there turns the result into a failure.
-                        PropertyInfo piElevationCalculationDescriptor = ret.GetType().GetProperty("Error");
-                        if (piElevationCalculationDescriptor != null)
+                        PropertyInfo piError = ret.GetType().GetProperty("Error");
+                        if (piError != null)
                         {
-                            string val = piElevationCalculationDescriptor.GetValue(ret, null) as string;
+                            string val = piError.GetValue(ret, null) as string;
                             if (val != null && !String.IsNullOrWhiteSpace(val))
                             {
                                 lastError = val;
