@@ -115,8 +115,6 @@ namespace RalmeTia
             label13.ForeColor = wizard.ForeColor;
             Label021.ForeColor = wizard.ForeColor;
             checkBoxLocal.ForeColor = wizard.ForeColor;
-            checkBox32bits.ForeColor = wizard.ForeColor;
-            checkBoxIntranet.ForeColor = wizard.ForeColor;
             label151.ForeColor = wizard.ForeColor;
             checkBoxNoLog.ForeColor = wizard.ForeColor;
             checkBoxForceUpdate.ForeColor = wizard.ForeColor;
@@ -1691,8 +1689,7 @@ namespace RalmeTia
             appVersion = null;
             if (Globals.xCompta != ExtComptaEnum._none)
             {
-                string data2;
-                data2 = Api.XgetUrl(string.Format("https://{0}/LatestVersions.aspx?extcompta={1}&tag={2}",
+                string data2 = Api.XgetUrl(string.Format("https://{0}/LatestVersions.aspx?extcompta={1}&tag={2}",
                     checkBoxIntranet.Checked ? "192.168.2.110:8080" : "www.vendor.example",
                     _Divers.suffixExtCompta(Globals.xCompta),
                     Api.Ident()));
@@ -2033,7 +2030,7 @@ namespace RalmeTia
             grid20.Columns.Add(col);
             if (!Globals.isConsoleMode)
             {
-                RalmeTia._BaseClasses.TimerOneShot timer = new RalmeTia._BaseClasses.TimerOneShot(timer20_Tick);
+                new RalmeTia._BaseClasses.TimerOneShot(timer20_Tick);
             }
             done20 = false;
         }
@@ -2210,7 +2207,7 @@ namespace RalmeTia
                 col.BeforeCellPaint += progressBarXColumn30_BeforeCellPaint;
             }
             grid30.Columns.Add(col);
-            RalmeTia._BaseClasses.TimerOneShot timer = new RalmeTia._BaseClasses.TimerOneShot(timer30_Tick);
+            new RalmeTia._BaseClasses.TimerOneShot(timer30_Tick);
             done20 = false;
         }
 
@@ -2227,7 +2224,7 @@ namespace RalmeTia
                 return;
             wizardPage30.NextButtonEnabled = eWizardButtonState.False;
             wizardPage30.BackButtonEnabled = eWizardButtonState.False;
-            bool eNongerie = File.Exists(Globals.MainDir + "Mercator.path");
+            bool localResources = File.Exists(Globals.MainDir + "Mercator.path");
             foreach (DataRow dr in drs)
             {
                 bool ralmeTiaExe = dr["zip"].ToString().StartsWith("0000002367");
@@ -2245,7 +2242,7 @@ namespace RalmeTia
                     fileinzip = Globals.mercatorLegacyAccConnectorDir + file;
                 else if (file == "MercatorLegacyAccConnector.exe")
                     fileinzip = Globals.mercatorLegacyAccConnectorDir + file;
-                else if (eNongerie)
+                else if (localResources)
                     fileinzip = Globals.MainDir + Api.ForceExt(file, "dl~");
                 else if (ralmeTiaExe)
                     fileinzip = Globals.MainDir + file;
@@ -2264,7 +2261,7 @@ namespace RalmeTia
                 {
                     bool aborted = false;
                     // remplacer fichier existant par le nouveau
-                    if (fileinzip.EndsWith(".update") || (ralmeTiaExe && eNongerie))
+                    if (fileinzip.EndsWith(".update") || (ralmeTiaExe && localResources))
                     {
                         string fileprev = Api.ForceExt(fileinzip, "previous");
                         string dllfile = null;
@@ -2275,7 +2272,7 @@ namespace RalmeTia
                             sharpfile = Globals.MainDir + @"sni.dll.previous";
                         }
                         _Divers.deleteAllPrevious(ref fileprev, ref dllfile, ref sharpfile);
-                        if (!aborted && !(ralmeTiaExe && eNongerie))
+                        if (!aborted && !(ralmeTiaExe && localResources))
                             try { if (File.Exists(Globals.MainDir + file)) File.Move(Globals.MainDir + file, fileprev); }
                             catch (Exception ex)
                             {
@@ -2300,7 +2297,7 @@ namespace RalmeTia
                                 }
                             }
                         }
-                        if (!aborted && ralmeTiaExe && eNongerie)
+                        if (!aborted && ralmeTiaExe && localResources)
                             try { if (File.Exists(Globals.MainDir + Api.ForceExt(file, "dl~"))) File.Move(Globals.MainDir + Api.ForceExt(file, "dl~"), fileprev); }
                             catch (Exception ex)
                             {
@@ -2364,14 +2361,14 @@ namespace RalmeTia
                                 try { Directory.Delete(updir); }
                                 catch { }
                         }
-                        else if (!aborted && fileinzip != Globals.MainDir + file && !(ralmeTiaExe && eNongerie))
+                        else if (!aborted && fileinzip != Globals.MainDir + file && !(ralmeTiaExe && localResources))
                             try { File.Move(fileinzip, Globals.MainDir + file); }
                             catch (Exception ex)
                             {
                                 _Divers.Stop("Rename " + fileinzip + " to " + Globals.MainDir + file + " : " + ex.Message);
                                 aborted = true;
                             }
-                        else if (!aborted && fileinzip != Globals.MainDir + file && ralmeTiaExe && eNongerie)
+                        else if (!aborted && fileinzip != Globals.MainDir + file && ralmeTiaExe && localResources)
                             try { File.Move(Api.ForceExt(fileinzip, "dll"), Api.ForceExt(Globals.MainDir + file, "dl~")); }
                             catch (Exception ex)
                             {
@@ -2873,8 +2870,7 @@ namespace RalmeTia
                             showError("Method \"Do\" not found in Mercator.UpdaterEntry !");
                             return;
                         }
-                        if (mi != null)
-                            mi.Invoke(updaterEntry, new object[] { Globals.Langue.ToString(), new UpdaterCaller(this) });
+                        mi.Invoke(updaterEntry, new object[] { Globals.Langue.ToString(), new UpdaterCaller(this) });
                     }
                     catch (Exception ex)
                     {
@@ -3006,8 +3002,7 @@ namespace RalmeTia
                     Idt = idt,
                     Sha1 = Api.Xsha1("@" + Globals.IdLicence + "|$")
                 };
-                string responseStr = await RestApiClient.xCallWebService<string>("https://restapi.vendor.example/api/LogUpdate", descriptor, false);
-                _ = RestApiClient.xCallWebServiceLastError;
+                await RestApiClient.xCallWebService<string>("https://restapi.vendor.example/api/LogUpdate", descriptor, false);
                 loadingCircle99.Visible = false;
                 loadingCircle99.Active = false;
                 logUpdateDone = true;

@@ -800,7 +800,7 @@ namespace RalmeTia {
             // SystemIcons.Asterisk and Hand yields SystemIcons.Error.
             Icon _icn = null;
             if (icon == MessageBoxIcon.Asterisk) _icn = SystemIcons.Asterisk;
-            else if (icon == MessageBoxIcon.Error || icon == MessageBoxIcon.Error) _icn = SystemIcons.Error;
+            else if (icon == MessageBoxIcon.Error) _icn = SystemIcons.Error;
             else if (icon == MessageBoxIcon.Exclamation) _icn = SystemIcons.Exclamation;
             else if (icon == MessageBoxIcon.Hand) _icn = SystemIcons.Hand;
             else if (icon == MessageBoxIcon.Information) _icn = SystemIcons.Information;
