@@ -1,5 +1,5 @@
 /*
- * One test a job of the wizard and of console mode (shared/JOBS.md), each on a stand-in
+ * One test a job of the wizard and of console mode, each on a stand-in
  * installation of its own, through the wizard's own handlers as its buttons start them.
  */
 using System;
@@ -19,7 +19,7 @@ namespace RalmeTia.Tests
     public class JobTests
     {
         [Fact]
-        public void W01_WizardOpensOnTheFolderOfMercatorExeAndRemembersItOnClose()
+        public void WizardOpensOnTheFolderOfMercatorExeAndRemembersItOnClose()
         {
             using (StandIn s = new StandIn())
             {
@@ -36,7 +36,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W02_WelcomePageSpeaksTheInstallationsLanguage()
+        public void WelcomePageSpeaksTheInstallationsLanguage()
         {
             using (StandIn s = new StandIn("--langue", "E"))
             {
@@ -48,7 +48,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W03_PageOneReadsTheLicenceOfTheOnlyDossier()
+        public void PageOneReadsTheLicenceOfTheOnlyDossier()
         {
             using (StandIn s = new StandIn())
             {
@@ -62,7 +62,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W04_SeveralDossiersAreListedAndTheChosenOneGivesTheLicence()
+        public void SeveralDossiersAreListedAndTheChosenOneGivesTheLicence()
         {
             using (StandIn s = new StandIn("--multi"))
             {
@@ -79,7 +79,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W05_NewerUpdaterIsDownloadedAndSwappedInThenTheWizardEnds()
+        public void NewerUpdaterIsDownloadedAndSwappedInThenTheWizardEnds()
         {
             using (StandIn s = new StandIn())
             {
@@ -119,7 +119,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W06_LicenceCheckStopsAtTheStandInsRefusal()
+        public void LicenceCheckStopsAtTheStandInsRefusal()
         {
             using (StandIn s = new StandIn())
             {
@@ -134,7 +134,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W07_BehindTheLicenceTheOutdatedComponentsAreListed()
+        public void BehindTheLicenceTheOutdatedComponentsAreListed()
         {
             using (StandIn s = new StandIn())
             {
@@ -148,7 +148,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W08_DownloadsShowProgressAndErrorsPerRowAndAreRetried()
+        public void DownloadsShowProgressAndErrorsPerRowAndAreRetried()
         {
             using (StandIn s = new StandIn())
             {
@@ -170,7 +170,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W09_UnpackingSwapsTheNewFilesInWithThe32BitCoreWhenChosen()
+        public void UnpackingSwapsTheNewFilesInWithThe32BitCoreWhenChosen()
         {
             using (StandIn s = new StandIn())
             {
@@ -196,7 +196,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W10_ForcedUpdateIsWrittenForTheOtherUsers()
+        public void ForcedUpdateIsWrittenForTheOtherUsers()
         {
             using (StandIn s = new StandIn())
             {
@@ -210,7 +210,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W11_NewVersionIsActivatedWithAnInstallCode()
+        public void NewVersionIsActivatedWithAnInstallCode()
         {
             using (StandIn s = new StandIn())
             {
@@ -230,7 +230,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W12_DatabaseIsUpdatedThroughMercatorWithItsProgress()
+        public void DatabaseIsUpdatedThroughMercatorWithItsProgress()
         {
             using (StandIn s = new StandIn())
             {
@@ -245,7 +245,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W13_FinishLogsTheUpdateAndCancelAsksFirstAndStopsDownloads()
+        public void FinishLogsTheUpdateAndCancelAsksFirstAndStopsDownloads()
         {
             using (StandIn s = new StandIn())
             {
@@ -278,7 +278,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void W14_LocalInstallationIsRefusedAsObsolete()
+        public void LocalInstallationIsRefusedAsObsolete()
         {
             using (StandIn s = new StandIn())
             {
@@ -291,7 +291,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void C01_ConsolePrintsTheOwnerAndStopsAtTheRefusalOrAtAMissingInstallation()
+        public void ConsolePrintsTheOwnerAndStopsAtTheRefusalOrAtAMissingInstallation()
         {
             using (StandIn s = new StandIn())
             {
@@ -307,7 +307,7 @@ namespace RalmeTia.Tests
         }
 
         [Fact]
-        public void C01_ConsoleBehindTheLicenceDownloadsUnpacksUpdatesAndLogs()
+        public void ConsoleBehindTheLicenceDownloadsUnpacksUpdatesAndLogs()
         {
             using (StandIn s = new StandIn())
             {
